@@ -43,8 +43,7 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         /// </summary>
         public float GetOverTimeDamage()
         {
-            // Each entry goes through GetValue, which uses the DamageInformation version of
-            // GetDamage, so every entry adds its raw Value here.
+            // Each entry goes through GetValue, so the non-damaging effects add nothing here.
             var result = 0.0f;
             foreach (var damageInformation in OverTimeDamages)
             {
@@ -64,9 +63,7 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         }
 
         /// <summary>
-        /// The parameter is typed as the base class and GetDamage is hidden with new rather than
-        /// overridden, so this always binds to DamageInformation.GetDamage, even for
-        /// OverTimeDamageInformation entries.
+        /// GetDamage is virtual, so OverTimeDamageInformation entries give their own damage.
         /// </summary>
         private float GetValue(DamageInformation damageInformation)
         {
@@ -113,10 +110,9 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         public PlayerTempEffectIdentifiers Effect { get; set; }
 
         /// <summary>
-        /// This hides the base method instead of overriding it, so the effect check below applies
-        /// only when the call is made on an OverTimeDamageInformation reference.
+        /// Overrides the base method, so the effect check below applies to every total.
         /// </summary>
-        public new float GetDamage()
+        public override float GetDamage()
         {
             // The listed effect identifiers yield 0 damage; any other effect falls through to the
             // stored Value.
@@ -152,8 +148,7 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
 
         public override string ToString()
         {
-            // This calls the hiding GetDamage, so the damage printed here can be 0 while
-            // GetOverTimeDamage still counts the raw Value.
+            // The damage printed here is 0 for the listed effects, as in GetOverTimeDamage.
             return $"DOT - Target: {Target} | Effect: {Effect} | Damage: {GetDamage()}";
         }
     }
@@ -166,7 +161,7 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         public DamageTarget Target { get; set; }
         public float Value { get; set; }
 
-        public float GetDamage()
+        public virtual float GetDamage()
         {
             return Value;
         }

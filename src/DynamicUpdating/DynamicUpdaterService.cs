@@ -205,12 +205,10 @@ namespace Ixsarix.Pegasus.Game.DynamicUpdating
 
             using (var updater = new DynamicUpdater(userName, password, version))
             {
-                updater.Connect(endpoint, port);
-                // Handlers are attached after Connect, so events raised during connecting may not
-                // be logged.
                 updater.HasConnected += DynamicUpdater_HasConnected;
                 updater.LatestVersionReceived += DynamicUpdater_LatestVersionReceived;
                 updater.LoginResponseReceived += DynamicUpdater_LoginResponseReceived;
+                updater.Connect(endpoint, port);
 
                 // A single 30-second budget is shared by both the login wait and the readiness
                 // wait.

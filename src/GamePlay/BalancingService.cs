@@ -63,8 +63,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay
         }
 
         /// <summary>
-        /// This overload never builds ItemModService and never calls LoadFromVfs, so Persist writes
-        /// only these lists.
+        /// This overload never calls LoadFromVfs, so Persist writes only these lists.
         /// </summary>
         public BalancingService(List<Item> itemDefinitons, List<Weapon> weaponDefinitions, List<Ammo> ammoDefinitions, List<Damage> damageDefinitions, List<Shot> shotDefinitions, List<WeaponFamily> weaponFamilyDefinitions, List<ItemMod> itemModDefinition, IItemImageExtractionService itemImageExtractionService = null)
         {
@@ -79,6 +78,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay
 
             DamageService = new DamageCalculationService(_weaponDefinitions, _ammoDefinitions, _damageDefinitions, _shotDefinitions, _weaponFamilyDefinitions);
             WeaponService = new WeaponService(_itemDefinition, _weaponDefinitions, _ammoDefinitions, _damageDefinitions, _shotDefinitions, _weaponFamilyDefinitions, _itemModDefinition, itemImageExtractionService);
+            ItemModService = new ItemModService(_weaponDefinitions, _ammoDefinitions, _itemModDefinition, _itemDefinition);
         }
 
         private void Initialize()

@@ -46,11 +46,12 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             InitializeDefinitionDatabases();
 
             _fileSystem = fileSystem;
-            _damageCalculationService = new DamageCalculationService(fileSystem);
             _iconService = new ItemImageExtractionService(_fileSystem);
             _weaponDescriptions = new List<WeaponDescription>();
 
             Initialize();
+            _damageCalculationService = new DamageCalculationService(_weapons, _ammo, _damages, _shots, _weaponFamilies);
+            _itemModService = new ItemModService(_weapons, _ammo, _itemModDefinitions, _items);
         }
 
         public WeaponService(List<Item> itemDefinitions, List<Weapon> weaponDefinitions, List<Ammo> ammoDefinitions,
@@ -71,8 +72,6 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             // This constructor skips loading from a file system, so _fileSystem stays null.
             // Persist then needs an explicit file system.
             _damageCalculationService = new DamageCalculationService(_weapons, _ammo, _damages, _shots, _weaponFamilies);
-            // _itemModService is only set by this constructor. Cloning ammo with mod creation or
-            // renaming through the file-system constructor throws on it.
             _itemModService = new ItemModService(_weapons, _ammo, _itemModDefinitions, itemDefinitions);
 
             Load();
@@ -87,6 +86,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             _shotDefinitionDatabase = new DefinitionDatabase<ShotMap, Shot>();
             _weaponFamilyDefinitionDatabase = new DefinitionDatabase<WeaponFamilyMap, WeaponFamily>();
             _itemDefinitionDatabase = new DefinitionDatabase<ItemMap, Item>();
+            _itemModDefitinionDatabase = new DefinitionDatabase<ItemModMap, ItemMod>();
         }
 
         private void Initialize()
@@ -103,6 +103,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             _items = _itemDefinitionDatabase.Get(_fileSystem).ToList();
             _weapons = _weaponDefinitionDatabase.Get(_fileSystem).ToList();
             _weaponFamilies = _weaponFamilyDefinitionDatabase.Get(_fileSystem).ToList();
+            _itemModDefinitions = _itemModDefitinionDatabase.Get(_fileSystem).ToList();
         }
 
         public void CloneWeaponAmmoShotOrDamageInfo(Weapon weapon, Dictionary<int, string> ammoNames = null, Dictionary<int, string> ammoModPrefixes = null)
@@ -240,14 +241,14 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 virtualFileSystem = _fileSystem;
             }
 
-            // Each list is written back through its own database. The item mod definitions are not
-            // among them.
+            // Each list is written back through its own database.
             _shotDefinitionDatabase.Build(virtualFileSystem, _shots);
             _ammoDefinitionDatabase.Build(virtualFileSystem, _ammo);
             _damageDefinitionDatabase.Build(virtualFileSystem, _damages);
             _weaponDefinitionDatabase.Build(virtualFileSystem, _weapons);
             _itemDefinitionDatabase.Build(virtualFileSystem, _items);
             _weaponFamilyDefinitionDatabase.Build(virtualFileSystem, _weaponFamilies);
+            _itemModDefitinionDatabase.Build(virtualFileSystem, _itemModDefinitions);
         }
 
         private void Merge<T>(IEnumerable<IIxsarixDefinition> source, List<T> to) where T : IIxsarixDefinition
@@ -352,6 +353,8 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             {
                 Name = name + " TL " + techLevel,
                 Identifier = weaponIdentifier,
+                WeaponLevel = techLevel,
+                WeaponType = (int)weaponType,
                 Aggressive = isAggressive ? 1 : 0
             };
 

@@ -137,7 +137,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay.Simulation
         /// <summary>
         /// Result is at least 0.25 before the softcap, except for the early 0. Example: sub-skill
         /// 10, main skill 20, weapon level 2 gives (int)Round(14) / 5.2 = 2.69, which softcaps to
-        /// about 1.41.
+        /// about 1.375.
         /// </summary>
         private float GetSkillDamageFactor(Weapon weapon, IBalancingSimulationObject simulationObject)
         {
