@@ -166,5 +166,50 @@ namespace Ixsarix.Pegasus.Game.Tests
             Assert.Equal("Big Slugs", weapons.GetAmmoItem(4).Name);
             Assert.Equal("Big Slugs converter mod", mods.GetModItem(weapons.GetAmmo(4)).Name);
         }
+
+        [Fact]
+        public void DamageValuesAreSetRawAndBySlot()
+        {
+            var service = new WeaponService(TestData.FileSystem);
+            var rifle = Weapon(service, 3);
+            var damage = service.GetDamageInformation(service.GetAmmo(1));
+
+            service.SetWeaponShotDamage(rifle, 1, 100);
+            Assert.Equal(new[] { 100f, 0f }, new[] { damage.InstantDamageValue1, damage.DamageOverTimeValue1 });
+            Assert.Equal(new[] { 1, 0 }, new[] { damage.NumberOfInstantDamages, damage.NumberOfDamageOverTimes });
+
+            var slot = new DamageSlot { SlotId = 1 };
+            slot.DamageRuleSets.Add(new DamageRuleSet { Target = DamageTarget.KIN, Percentage = 50 });
+            slot.DamageRuleSets.Add(new DoTDamageRuleSet { Target = DamageTarget.FIRE, Percentage = 30, Duration = 6, EffectType = PlayerTempEffectIdentifiers.Effect4001 });
+            slot.DamageRuleSets.Add(new DamageRuleSet { Target = DamageTarget.PIERCING, Percentage = 20 });
+            slot.DamageRuleSets.Add(new DoTDamageRuleSet { Target = DamageTarget.PSI, Percentage = 7, Duration = 10, EffectType = (PlayerTempEffectIdentifiers)DamageEffectTypeIdentifier.Health });
+            service.SetWeaponShotDamage(rifle, slot, 200);
+
+            Assert.Equal(new[] { 100f, 40f }, new[] { damage.InstantDamageValue1, damage.InstantDamageValue2 });
+            Assert.Equal(new[] { (int)DamageTarget.KIN, (int)DamageTarget.PIERCING }, new[] { damage.InstantDamageTarget1, damage.InstantDamageTarget2 });
+            Assert.Equal(20f, damage.DamageOverTimeValue1, 3);
+            Assert.Equal(new[] { (int)DamageTarget.FIRE, 6, 4001 }, new[] { damage.DamageOverTimeTarget1, damage.DamageOverTimeDuration1, damage.DamageOverTimeType1 });
+            Assert.Equal(7f, damage.DamageOverTimeValue2);
+            Assert.Equal(new[] { 10, 3500 }, new[] { damage.DamageOverTimeDuration2, damage.DamageOverTimeType2 });
+            Assert.Equal(new[] { 2, 2 }, new[] { damage.NumberOfInstantDamages, damage.NumberOfDamageOverTimes });
+        }
+
+        [Fact]
+        public void CustomShotsCarryEffectsOnlyUpToTypeSeven()
+        {
+            var service = new WeaponService(TestData.FileSystem);
+            var ammo = service.GetAmmo(2);
+
+            service.AttachCustomShot(ammo, CustomShotType.Explosive, "frame", "hit");
+            var shot = service.GetShot(ammo.ShotId);
+            Assert.Equal(new[] { 2, 1, 11, (int)AmmoShotType.Custom }, new[] { shot.Identifier, shot.CustomType, shot.DamageId, ammo.ShotType });
+            Assert.Equal("frame", shot.FrameFx);
+
+            service.AttachCustomShot(ammo, CustomShotType.Plain, "frame", "hit");
+            Assert.Equal(-8, service.GetShot(3).CustomType);
+            Assert.Equal(string.Empty, service.GetShot(3).HitFx);
+            service.AttachCustomShot(ammo, CustomShotType.Burning, null, " ");
+            Assert.Equal(-2, service.GetShot(4).CustomType);
+        }
     }
 }
