@@ -101,7 +101,7 @@ namespace Ixsarix.Pegasus.Game.Tests
 
             Assert.Equal(new[] { 30, 0, 40, 5, 0 }, new[] { skills.GetMainSkillLevel(2), skills.GetMainSkillLevel(1), skills.GetSubSkillLevel(3), skills.GetSubSkillLevel(7), skills.GetSubSkillLevel(2) });
             Assert.Throws<InvalidDataException>(() => new CharacterSkillBlobInformationProvider(blob.Take(blob.Length - 1).ToArray()));
-            Assert.Throws<InvalidDataException>(() => new CharacterSkillBlobInformationProvider(TestData.Blob(None, None).Concat(new byte[] { 255, 255, 255, 255 }).Take(4).ToArray()));
+            Assert.Throws<InvalidDataException>(() => new CharacterSkillBlobInformationProvider(new byte[] { 0, 0, 0, 0 }));
             Assert.Null(reader.Read(System.BitConverter.GetBytes(-1), false));
             Assert.Null(reader.Read(new byte[] { 1, 0, 0, 0, 2, 0, 0, 0 }, false));
         }
