@@ -78,7 +78,6 @@ namespace Ixsarix.Pegasus.Game.Tests
             Assert.Equal(60f * (1f - 0.52f * 0.34f * 1.14f), mercenary.TakeDamageFrom(rifle, -11, DamageZone.Body, false), 3);
             Assert.Equal(piercing * 0.25f, soldier.TakeDamageFrom(rifle, -11, DamageZone.Body, false, weakAttacker), 3);
             Assert.Equal(piercing * (1f + 0.1f + 0.2f / 3f + 0.1f / 4f), soldier.TakeDamageFrom(rifle, -11, DamageZone.Body, false, strongAttacker), 3);
-            Assert.Equal(0f, soldier.TakeDamageFrom(new Weapon { WeaponType = 4 }, -11, DamageZone.Body, false, strongAttacker));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Ixsarix.Pegasus.IO.VirtualFileSystem
 
         private string GetFullPath(string path)
         {
-            return Path.Combine(_rootFolder, path.Replace('\\', '/'));
+            return Path.Combine(_rootFolder, path);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace uneX.Hurricane.Extensions
     {
         public static void CopyPropertiesTo(this object source, object target)
         {
-            foreach (var sourceProperty in source.GetType().GetProperties().Where(x => x.CanRead && x.GetIndexParameters().Length == 0))
+            foreach (var sourceProperty in source.GetType().GetProperties().Where(x => x.CanRead))
             {
                 var targetProperty = target.GetType().GetProperty(sourceProperty.Name);
                 if (targetProperty == null || !targetProperty.CanWrite || targetProperty.GetSetMethod() == null ||
