@@ -100,6 +100,8 @@ namespace Ixsarix.Pegasus.Game.Tests
             Assert.Equal(0f, service.GetClipsUsedWithinTimeSpan(weapon, TimeSpan.FromSeconds(2)));
             Assert.Equal(1f, service.GetClipsUsedWithinTimeSpan(weapon, TimeSpan.FromSeconds(4)));
             Assert.Equal(2f, service.GetClipsUsedWithinTimeSpan(weapon, TimeSpan.FromSeconds(7)), 3);
+            Assert.Equal(5f, service.GetClipsUsedWithinTimeSpan(weapon, TimeSpan.FromSeconds(20)), 3);
+            Assert.Equal(5f, service.GetClipsUsedWithinTimeSpan(new Weapon { ShotTime = 1, AmmoUse = 2, ClipSize = 4 }, TimeSpan.FromSeconds(20)), 3);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Ixsarix.Pegasus.Data.DataBlob;
+using Ixsarix.Pegasus.Data.DefinitionDatabase;
 using Ixsarix.Pegasus.Data.DefinitionDatabase.DefinitionDtos;
 using Ixsarix.Pegasus.Data.Enums;
 using Ixsarix.Pegasus.Game.Contracts;
@@ -59,6 +60,17 @@ namespace Ixsarix.Pegasus.Game.Tests
             var fire = 10f * (1f - 0.52f * 0.1f * 1.06f);
             Assert.Equal((kinetic + fire) * 0.5f, character.TakeDamageFrom(rifle, 1), 3);
             Assert.Equal(1020f - (kinetic + fire) * 0.5f, character.Health, 3);
+
+            var setting = IoC.Get<IDefinitionPoolService>().GetEntries<GamePlaySetting>().Single(x => x.Identifier == 311);
+            setting.IsActive = false;
+            try
+            {
+                Assert.Equal((kinetic + fire) * 0.5f, character.TakeDamageFrom(rifle, 1), 3);
+            }
+            finally
+            {
+                setting.IsActive = true;
+            }
         }
 
         [Fact]

@@ -33,6 +33,12 @@ namespace Ixsarix.Pegasus.Game.Tests
             }
         }
 
+        private static WeaponService FromLists()
+        {
+            return new WeaponService(new List<Item> { new Item { Identifier = 201, IsActive = true, ItemType = 2, Spec01 = 2 } }, new List<Weapon>(),
+                new List<Ammo> { new Ammo { Identifier = 1, IsActive = true }, new Ammo { Identifier = 2, IsActive = true } }, new List<Damage>(), new List<Shot>(), new List<WeaponFamily>(), new List<ItemMod>());
+        }
+
         [Fact]
         public void WeaponLookUps()
         {
@@ -71,6 +77,7 @@ namespace Ixsarix.Pegasus.Game.Tests
             AssertTile(service.GetAmmoIcon(1), 2);
             AssertTile(service.GetWeaponDescription(5).Icon, 1);
             Assert.Null(service.GetAmmoIcon(2));
+            Assert.Null(FromLists().GetAmmoIcon(2));
         }
 
         [Fact]
@@ -84,9 +91,9 @@ namespace Ixsarix.Pegasus.Game.Tests
             pistol.SetFamily(family);
             pistol.DamageInformation.Add(null);
             pistol.AddAmmo(service.GetAmmo(2), 0);
-            service.Commit(pistol);
 
             var carbine = service.CloneWeapon(3, "Carbine", 90, false);
+            service.Commit(pistol);
             service.Commit(carbine);
             service.Persist();
 
@@ -147,6 +154,7 @@ namespace Ixsarix.Pegasus.Game.Tests
             var damage = (Damage)service.CloneDamageInfo(rifle, -10, 3);
             var shot = (Shot)service.CloneDamageInfo(beam, 1, 1);
             service.RenameWeaponsAmmo(rifle, new Dictionary<int, string> { { 2, "Big Slugs" } }, new Dictionary<int, string> { { 2, null } });
+            FromLists().SetAmmoName(new Weapon { WeaponType = 4, AmmoId01 = 1 }, 1, "Unlisted");
 
             Assert.Equal(new[] { 3, 4, -1703 }, new[] { rifle.AmmoId01, rifle.AmmoId02, rifle.AmmoId03 });
             Assert.Equal(new[] { 1701, 1702 }, new[] { flechette.DamageId, slugs.DamageId });

@@ -581,21 +581,20 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
                 // fractional. Example: use 1 and clip size 30 add 1/30 per step.
                 var amountPerClip = (float)weapon.AmmoUse / (float)weapon.ClipSize;
 
-                // Each step consumes timePerClip and then clickTime again. After more steps than
-                // ClipSize, a reload is also deducted each step, and the method stops when the
-                // remaining time cannot cover it.
+                // Each step consumes one click's time. After every clicksPerClip steps a reload is
+                // also deducted, and the method stops when the remaining time cannot cover it.
                 while (secondsInternal >= 0)
                 {
                     secondsInternal -= timePerClip;
                     clicks = clicks + amountPerClip;
                     t++;
-                    if (t > weapon.ClipSize)
+                    if (t >= clicksPerClip)
                     {
                         if (secondsInternal < reloadTimeInSeconds)
                             return clicks;
                         secondsInternal -= reloadTimeInSeconds;
+                        t = 0;
                     }
-                    secondsInternal -= clickTime;
                 }
 
                 return clicks;

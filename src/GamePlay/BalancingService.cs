@@ -288,13 +288,11 @@ namespace Ixsarix.Pegasus.Game.GamePlay
                 Console.WriteLine("Result Timespan:                     " + GetTimeSpanString(ttk));
 
                 // Ignore Milliseconds
-                var ttkSeconds = ttk.Seconds;
-                // Compares only the Seconds component of each TimeSpan, not TotalSeconds, so
-                // milliseconds and whole minutes are ignored. Example: a target of 5s gives bounds
-                // of 4s (4.5s) and 5s (5.5s), so a result of 4s or 5s matches. A target of 1m 5s
-                // and a result of 5s also match, because both have Seconds == 5.
-                if (ttkSeconds >= family.Value.TimeBoxToReachHealthPool.Add(TimeSpan.FromMilliseconds(-500)).Seconds &&
-                    family.Value.TimeBoxToReachHealthPool.Add(TimeSpan.FromMilliseconds(500)).Seconds >= ttk.Seconds)
+                var ttkSeconds = Math.Floor(ttk.TotalSeconds);
+                // Compares whole seconds. Example: a target of 5s gives bounds of 4s (4.5s) and 5s
+                // (5.5s), so a result of 4s or 5s matches.
+                if (ttkSeconds >= Math.Floor(family.Value.TimeBoxToReachHealthPool.Add(TimeSpan.FromMilliseconds(-500)).TotalSeconds) &&
+                    Math.Floor(family.Value.TimeBoxToReachHealthPool.Add(TimeSpan.FromMilliseconds(500)).TotalSeconds) >= ttkSeconds)
                 {
                     Console.ForegroundColor = ConsoleColor.Green;
                     Console.WriteLine("Matching");

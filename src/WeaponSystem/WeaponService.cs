@@ -158,7 +158,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
         public Bitmap GetAmmoIcon(int ammoId)
         {
             var ammoItem = GetAmmoItem(ammoId);
-            if (ammoItem == null) return null;
+            if (ammoItem == null || _iconService == null) return null;
             return _iconService.GetImage(ammoItem.Identifier);
         }
 
@@ -312,14 +312,15 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             Merge(ammoCollection, _ammo);
             Merge(weaponCollection, _weapons);
             Merge(familyCollection, _weaponFamilies);
+            _weaponDescriptions.Remove(weapon);
 
             return weapon.Weapon;
         }
 
         public WeaponDescription GetWeaponDescription(int weaponId)
         {
-            // _weaponDescriptions is reset by Load, so this usually builds a fresh description. An
-            // unknown id passes null to the builder, which then throws.
+            // _weaponDescriptions holds only weapons created and not yet committed, so this usually
+            // builds a fresh description. An unknown id passes null to the builder, which then throws.
             return _weaponDescriptions.FirstOrDefault(x => x.Identifier == weaponId) ?? BuildWeaponDescription(_weapons.FirstOrDefault(x => x.Identifier == weaponId));
         }
 
@@ -344,10 +345,10 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
         /// <returns></returns>
         public WeaponDescription CreateWeapon(string name, int techLevel, WeaponTypeIdentifier weaponType, bool isAggressive)
         {
-            // Ids are taken without being reserved, and the weapon is only added at Commit. Two
-            // CreateWeapon calls before a Commit can therefore get the same id.
-            var weaponIdentifier = _weapons.FindLastFreeId();
-            var itemIdentifier = _items.FindLastFreeId();
+            // The weapon is only added at Commit, so the ids of weapons created but not yet
+            // committed are kept free as well.
+            var weaponIdentifier = _weapons.Concat(_weaponDescriptions.Select(x => x.Weapon)).FindLastFreeId();
+            var itemIdentifier = _items.Concat(_weaponDescriptions.Select(x => x.Item).Where(x => x != null)).FindLastFreeId();
 
             var weapon = new Weapon
             {
@@ -365,6 +366,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 Name = name, Identifier = itemIdentifier
             });
             description.Weapon.ItemId = description.Item.Identifier;
+            _weaponDescriptions.Add(description);
 
             return description;
         }
@@ -538,8 +540,8 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 _items.Where(entry => entry.Spec01 == ammo.Identifier && entry.ItemType == 2)
                       .FirstOrDefault();
 
-            // Only a missing ammo returns early. An ammo with no ammo item makes this line throw
-            // on a null item.
+            // A missing ammo or ammo item skips the rename.
+            if (ammoItem == null) return;
             Console.WriteLine("Ammo renamed: from '{0}' to '{1}' - {2}", ammoItem.Name, desiredName, ammoItem.Identifier);
             ammoItem.Name = desiredName;
 
@@ -796,8 +798,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 for (var x = 0; x < instantDamages.Count; x++)
                 {
                     var damageEntry = instantDamages[x];
-                    // Only four instant slots exist. Extra rule sets are skipped here but still
-                    // count in NumberOfInstantDamages below.
+                    // Only four instant slots exist. Extra rule sets are skipped.
                     if (x > 3) continue; //Only 4 instant damage
 
                     var p = damageEntry.Percentage / 100.0f;
@@ -853,10 +854,9 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 }
             }
 
-            // These counts use the full list sizes, so they can go above 4 when more rule sets are
-            // supplied.
-            tmpDamageInfo.NumberOfInstantDamages = instantDamages.Count;
-            tmpDamageInfo.NumberOfDamageOverTimes = damageOverTimeDamages.Count;
+            // Only the four slots that were written are counted.
+            tmpDamageInfo.NumberOfInstantDamages = Math.Min(instantDamages.Count, 4);
+            tmpDamageInfo.NumberOfDamageOverTimes = Math.Min(damageOverTimeDamages.Count, 4);
         }
 
         public Shot GetShot(int shotId)

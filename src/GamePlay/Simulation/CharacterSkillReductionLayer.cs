@@ -298,10 +298,10 @@ namespace Ixsarix.Pegasus.Game.GamePlay.Simulation
             }
 
             // Only an active setting 311 counts here, unlike the class settings, which are read
-            // without an IsActive filter. When it is active and positive, the result is used
-            // directly as a fraction of damage removed. That path has no floor, so a result above
-            // 1 makes the multiplier negative.
-            if (_poolService.GetEntries<GamePlaySetting>().FirstOrDefault(x => x.Identifier == 311 && x.IsActive).Value > 0)
+            // without an IsActive filter; a missing or inactive one leaves the default below. When
+            // it is active and positive, the result is used directly as a fraction of damage
+            // removed. That path has no floor, so a result above 1 makes the multiplier negative.
+            if (_poolService.GetEntries<GamePlaySetting>().FirstOrDefault(x => x.Identifier == 311 && x.IsActive)?.Value > 0)
             {
                 return 1.0f - result;
             }
