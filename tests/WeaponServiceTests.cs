@@ -93,6 +93,7 @@ namespace Ixsarix.Pegasus.Game.Tests
             pistol.AddAmmo(service.GetAmmo(2), 0);
 
             var carbine = service.CloneWeapon(3, "Carbine", 90, false);
+            service.CloneDamageInfo(carbine.Weapon, 1, 1, "Carbine Flechette");
             service.Commit(pistol);
             service.Commit(carbine);
             service.Persist();
@@ -113,6 +114,7 @@ namespace Ixsarix.Pegasus.Game.Tests
             Assert.Equal(0, carbineWeapon.Weapon.Aggressive);
             Assert.Equal(40f, carbineWeapon.Weapon.StaminaUse);
             Assert.Equal(2, carbineWeapon.Weapon.AmmoId02);
+            Assert.Equal("Carbine Flechette", reloaded.GetAmmoItem(carbineWeapon.Weapon.AmmoId01).Name);
             Assert.Equal("Carbine", carbineWeapon.Item.Name);
             Assert.Equal(90, carbineWeapon.Item.TechLevel);
             Assert.Equal("Rifles", carbineWeapon.Family.Name);

@@ -348,7 +348,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             // The weapon is only added at Commit, so the ids of weapons created but not yet
             // committed are kept free as well.
             var weaponIdentifier = _weapons.Concat(_weaponDescriptions.Select(x => x.Weapon)).FindLastFreeId();
-            var itemIdentifier = _items.Concat(_weaponDescriptions.Select(x => x.Item).Where(x => x != null)).FindLastFreeId();
+            var itemIdentifier = GetItemsWithPendingWeapons().FindLastFreeId();
 
             var weapon = new Weapon
             {
@@ -453,7 +453,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 }
 
                 //clone ammo dependencies
-                var clonedAmmoItem = _items.Where(entry => entry.Spec01 == ammo.Identifier && entry.ItemType == 2 && entry.IsActive).FirstOrDefault().Clone(_items);
+                var clonedAmmoItem = _items.Where(entry => entry.Spec01 == ammo.Identifier && entry.ItemType == 2 && entry.IsActive).FirstOrDefault().Clone(GetItemsWithPendingWeapons());
                 if (clonedAmmoItem != null)
                 {
                     _items.Add(clonedAmmoItem);
@@ -492,7 +492,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                         ammoModClone.ItemType = weapon.ItemModId * -1;
                         _itemModDefinitions.Add(ammoModClone);
 
-                        var clonedItem = ammoModItem.Clone(_items) as Item;
+                        var clonedItem = ammoModItem.Clone(GetItemsWithPendingWeapons()) as Item;
                         clonedItem.Spec01 = ammoModClone.Identifier;
 
                         if (desiredAmmoModPrefix != null)
@@ -560,6 +560,12 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
 
             Console.WriteLine("AmmoMod renamed: from '{0}' to '{1}' - {2}", ammoModItem.Name, desiredAmmoModName, ammoModItem.Identifier);
             ammoModItem.Name = desiredAmmoModName;
+        }
+
+        private List<Item> GetItemsWithPendingWeapons()
+        {
+            // The items of weapons created and not yet committed keep their ids taken as well.
+            return _items.Concat(_weaponDescriptions.Select(x => x.Item).Where(x => x != null)).ToList();
         }
 
         private static string GetAmmoModName(string desiredName)
