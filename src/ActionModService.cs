@@ -28,7 +28,7 @@ namespace Ixsarix.Pegasus.Game
             var actionMod = _poolService.GetEntries<ActionMod>(virtualFileSystem).FirstOrDefault(x => x.Identifier == actionModIdentifier);
             for (var i = 0; i < actionMod.Nom; i++)
             {
-                float retVar = 0;
+                float skillValue = 0;
                 // The pairs are read as properties Target1/Factor1 through
                 // Target{Nom}/Factor{Nom}, so ActionMod must expose that many numbered pairs.
                 var targetInfo = actionMod.GetType().GetProperty($"Target{i + 1}");
@@ -45,48 +45,48 @@ namespace Ixsarix.Pegasus.Game
 
                     if (subSkillLevel > skillLevelOverride)
                     {
-                        var sl = subSkillLevel - skillLevelOverride;
+                        var excessLevel = subSkillLevel - skillLevelOverride;
                         // Above the reference level the value starts at 0.7 and grows with the
                         // excess to the power 0.666. For example, 107 against 75 gives an excess
                         // of 32 and a value of exactly 1.0.
-                        retVar = 0.7f + 0.3f * (float)Math.Pow(sl / 32f, 0.666f);
+                        skillValue = 0.7f + 0.3f * (float)Math.Pow(excessLevel / 32f, 0.666f);
                     }
                     else
                     {
                         // At or below the reference level the value scales linearly from 0 up to
                         // 0.7. Negative levels count as 0, and 50 against 75 gives about 0.467.
                         // Both branches meet at 0.7 when the level equals the reference.
-                        retVar = 0.7f * (Math.Max(0, subSkillLevel) / skillLevelOverride);
+                        skillValue = 0.7f * (Math.Max(0, subSkillLevel) / skillLevelOverride);
                     }
 
-                    result += retVar * factor;
+                    result += skillValue * factor;
                 }
                 else if (target < 2000)
                 {
-                    var MainSkillIdentifier = target - 1000;
-                    var MainSkillLevel = informationProvider.GetMainSkillLevel(MainSkillIdentifier);
+                    var mainSkillIdentifier = target - 1000;
+                    var mainSkillLevel = informationProvider.GetMainSkillLevel(mainSkillIdentifier);
 
-                    if (MainSkillLevel > skillLevelOverride)
+                    if (mainSkillLevel > skillLevelOverride)
                     {
-                        var sl = MainSkillLevel - skillLevelOverride;
-                        retVar = 0.7f + 0.3f * (float)Math.Pow(sl / 32f, 0.666f);
+                        var excessLevel = mainSkillLevel - skillLevelOverride;
+                        skillValue = 0.7f + 0.3f * (float)Math.Pow(excessLevel / 32f, 0.666f);
                     }
                     else
                     {
-                        retVar = 0.7f * Math.Max(0, MainSkillLevel) / skillLevelOverride;
+                        skillValue = 0.7f * Math.Max(0, mainSkillLevel) / skillLevelOverride;
                     }
 
-                    result += retVar * factor;
+                    result += skillValue * factor;
                 }
             }
             // The weighted sum plus Base is kept between 0.001 and 2, so the factor is never zero
             // or negative.
-            var calcHelper = (result * 1f * 1f) + actionMod.Base;
-            if (calcHelper > 2f)
-                calcHelper = 2f;
-            if (calcHelper < 0.001f)
-                calcHelper = 0.001f;
-            return calcHelper;
+            var totalFactor = result + actionMod.Base;
+            if (totalFactor > 2f)
+                totalFactor = 2f;
+            if (totalFactor < 0.001f)
+                totalFactor = 0.001f;
+            return totalFactor;
         }
     }
 }
