@@ -180,8 +180,8 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
             var weaponDefinition = GetWeapon(weaponIdentifier);
             var dmgInfo = GetDamageInformation(weaponDefinition, ammoShotOrDamageId);
 
-            var ddmg = GetDotDamage(detailedDamage, weaponDefinition, dmgInfo, time);
-            return ddmg.GetOverTimeDamage();
+            var overTimeDamage = GetDotDamage(detailedDamage, weaponDefinition, dmgInfo, time);
+            return overTimeDamage.GetOverTimeDamage();
         }
 
         /// <summary>
@@ -195,9 +195,9 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         public float GetDamageOverTimeValue(Weapon weapon, int ammoShotOrDamageId, float time = -1, DetailedDamageInformation detailedDamage = null)
         {
             var dmgInfo = GetDamageInformation(weapon, ammoShotOrDamageId);
-            var ddmg = GetDotDamage(detailedDamage, weapon, dmgInfo, time);
+            var overTimeDamage = GetDotDamage(detailedDamage, weapon, dmgInfo, time);
 
-            return ddmg.GetOverTimeDamage();
+            return overTimeDamage.GetOverTimeDamage();
         }
 
         /// <summary>
@@ -212,8 +212,8 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
             var weaponDefinition = GetWeapon(weaponIdentifier);
             var dmgInfo = GetDamageInformation(weaponDefinition, ammoShotOrDamageId);
 
-            var dinst = GetInstantDamage(detailedDamage, weaponDefinition, dmgInfo);
-            return dinst.GetInstantDamage();
+            var instantDamage = GetInstantDamage(detailedDamage, weaponDefinition, dmgInfo);
+            return instantDamage.GetInstantDamage();
         }
 
         /// <summary>
@@ -227,8 +227,8 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         {
             var dmgInfo = GetDamageInformation(weapon, ammoShotOrDamageId);
 
-            var dinst = GetInstantDamage(detailedDamage, weapon, dmgInfo);
-            return dinst.GetInstantDamage();
+            var instantDamage = GetInstantDamage(detailedDamage, weapon, dmgInfo);
+            return instantDamage.GetInstantDamage();
         }
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
             var shotsFired = GetShotsFiredWithinTimeSpan(weapon, timespan, reloadTimeInSeconds);
             // Each shot is taken at full over-time damage, because the time argument is left at
             // its default.
-            return (float)(GetTotalDamagePerShot(weapon, ammoDamageOrShotId) * shotsFired);
+            return GetTotalDamagePerShot(weapon, ammoDamageOrShotId) * shotsFired;
         }
 
         public float GetShotsFiredWithinTimeSpan(Weapon weapon, TimeSpan timespan, float reloadTimeInSeconds = 2.5f)
@@ -523,22 +523,19 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
             // Reload time is taken out of the span before bursts are counted. Example: 10 s with 1
             // clip used and a 2.5 s reload leaves 7.5 s. At a shot time of 0.1 s and no gap that
             // is 75 bursts, times ShotCount, rounded up.
-            var ammoNeeded = GetClipsUsedWithinTimeSpan(weapon, timespan, reloadTimeInSeconds);
+            var clipsUsed = GetClipsUsedWithinTimeSpan(weapon, timespan, reloadTimeInSeconds);
 
             // A shot time plus gap of 0 makes this division infinite.
-            var ammountShot = (timespan.TotalSeconds - (ammoNeeded * reloadTimeInSeconds)) / (weapon.ShotTime + weapon.ShotGap);
+            var clicksFired = (timespan.TotalSeconds - (clipsUsed * reloadTimeInSeconds)) / (weapon.ShotTime + weapon.ShotGap);
 
-            var sc = weapon.ShotCount <= 0 ? 1 : weapon.ShotCount;
+            var shotCount = weapon.ShotCount <= 0 ? 1 : weapon.ShotCount;
 
-            return (float)Math.Ceiling(ammountShot * sc);
+            return (float)Math.Ceiling(clicksFired * shotCount);
         }
 
         public float GetClipsUsedWithinTimeSpan(Weapon weapon, TimeSpan timespan, float reloadTimeInSeconds = 2.5f)
         {
             double seconds = timespan.TotalSeconds;
-
-            var shotTime = weapon.ShotTime;
-            var shotPause = weapon.ShotGap;
 
             // Without a clip size or ammo use no reload ever happens, so 0 clips are reported.
             bool hasClip = weapon.ClipSize != 0 && weapon.AmmoUse != 0;
@@ -551,49 +548,45 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
                 if (((weapon.ClipSize / weapon.AmmoUse) * (weapon.ShotTime + weapon.ShotGap)) >= seconds)
                     return 0;
 
-                var clicksPerClip = (int)(weapon.ClipSize / weapon.AmmoUse);
+                var clicksPerClip = weapon.ClipSize / weapon.AmmoUse;
 
-                var timePerClip = weapon.ShotTime + weapon.ShotGap;
+                var timePerClick = weapon.ShotTime + weapon.ShotGap;
 
-                var timePerClipSum = clicksPerClip * timePerClip;
+                var timePerClip = clicksPerClip * timePerClick;
 
                 float clips = 0;
                 // One full clip is counted once its firing time fits in the span. If its reload
                 // then does not finish inside the span, that single clip is the answer. Example: 5
                 // s against 3 s plus 2.5 s returns 1.
-                if (timePerClipSum < seconds)
+                if (timePerClip < seconds)
                     clips = 1;
-                if (timePerClipSum + reloadTimeInSeconds > seconds)
+                if (timePerClip + reloadTimeInSeconds > seconds)
                     return clips;
 
-                var secondsInternal = seconds - timePerClipSum;
+                var secondsLeft = seconds - timePerClip;
 
-                secondsInternal -= reloadTimeInSeconds;
+                secondsLeft -= reloadTimeInSeconds;
 
-                int t = 0;
+                int clicksInClip = 0;
                 var clicks = clips;
-
-                // Equals timePerClip, as timePerClipSum was built as clicksPerClip times
-                // timePerClip.
-                var clickTime = (timePerClipSum / clicksPerClip);
 
                 // Each loop step adds one click's share of a clip, so the result can be
                 // fractional. Example: use 1 and clip size 30 add 1/30 per step.
-                var amountPerClip = (float)weapon.AmmoUse / (float)weapon.ClipSize;
+                var amountPerClip = (float)weapon.AmmoUse / weapon.ClipSize;
 
                 // Each step consumes one click's time. After every clicksPerClip steps a reload is
                 // also deducted, and the method stops when the remaining time cannot cover it.
-                while (secondsInternal >= 0)
+                while (secondsLeft >= 0)
                 {
-                    secondsInternal -= timePerClip;
+                    secondsLeft -= timePerClick;
                     clicks = clicks + amountPerClip;
-                    t++;
-                    if (t >= clicksPerClip)
+                    clicksInClip++;
+                    if (clicksInClip >= clicksPerClip)
                     {
-                        if (secondsInternal < reloadTimeInSeconds)
+                        if (secondsLeft < reloadTimeInSeconds)
                             return clicks;
-                        secondsInternal -= reloadTimeInSeconds;
-                        t = 0;
+                        secondsLeft -= reloadTimeInSeconds;
+                        clicksInClip = 0;
                     }
                 }
 
@@ -606,29 +599,28 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
         {
             // A zero clip size or ammo use counts as 1 to avoid dividing by zero, so a weapon
             // without a clip reports its clip size, or 1, as clicks.
-            return (int)((weapon.ClipSize == 0 ? 1 : weapon.ClipSize) / (weapon.AmmoUse == 0 ? 1 : weapon.AmmoUse));
+            return (weapon.ClipSize == 0 ? 1 : weapon.ClipSize) / (weapon.AmmoUse == 0 ? 1 : weapon.AmmoUse);
         }
 
         public TimeSpan GetTimeToReachDamage(Weapon weaponDefinition, int ammoShotOrDamageId, float damage, float reloadTime = 2.5f)
         {
-            // Despite its name, this holds AmmoUse, the ammo taken per click.
-            var clipsize = weaponDefinition.AmmoUse;
-            // Holds ClipSize. A zero clip size with positive ammo use counts as 1.
-            var clicksPerClip = (int)(weaponDefinition.ClipSize == 0 && clipsize > 0 ? 1 : weaponDefinition.ClipSize);
-            var shots = (int)(weaponDefinition.ShotCount <= 0 ? 1 : weaponDefinition.ShotCount);
+            var ammoUse = weaponDefinition.AmmoUse;
+            // A zero clip size with positive ammo use counts as 1.
+            var clipSize = weaponDefinition.ClipSize == 0 && ammoUse > 0 ? 1 : weaponDefinition.ClipSize;
+            var shots = weaponDefinition.ShotCount <= 0 ? 1 : weaponDefinition.ShotCount;
             var shotTime = weaponDefinition.ShotTime;
             var shotPause = weaponDefinition.ShotGap;
 
             // This per-shot figure includes full over-time damage, not only instant damage.
-            var instantDamagePerClick = GetTotalDamagePerShot(weaponDefinition, ammoShotOrDamageId);
+            var damagePerShot = GetTotalDamagePerShot(weaponDefinition, ammoShotOrDamageId);
 
             float waitTimes = 0f;
-            var dpc = instantDamagePerClick * shots;
+            var damagePerClick = damagePerShot * shots;
 
-            var whatever2 = shotTime + shotPause;
+            var timePerClick = shotTime + shotPause;
 
             int burstPerClip = 0;
-            if (clipsize == 0)
+            if (ammoUse == 0)
             {
                 //only one clip
                 burstPerClip = 1;
@@ -637,15 +629,15 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
             {
                 // Clicks before a reload. A clip smaller than one click's ammo gives 0, which
                 // later turns the reload count infinite.
-                burstPerClip = (int)(clicksPerClip / clipsize);
+                burstPerClip = clipSize / ammoUse;
             }
 
             // Fractional clicks are kept for firing time. Only the reload count rounds clicks up.
             // Example: 1000 damage at 50 per click is 20 clicks, which at 0.1 s is 2 s. With 30
             // clicks per clip that is 20 / 30 reloads, and at 2.5 s each about 1.67 s.
-            var clicksNeededToReachDamage = damage / dpc;
+            var clicksNeededToReachDamage = damage / damagePerClick;
 
-            if (clipsize == 0)
+            if (ammoUse == 0)
             {
                 waitTimes = 0;
             }
@@ -654,7 +646,7 @@ namespace Ixsarix.Pegasus.Game.DamageSystem
                 waitTimes = (float)(Math.Ceiling(clicksNeededToReachDamage) / burstPerClip);
             }
 
-            var timeNeededPerClick = clicksNeededToReachDamage * whatever2;
+            var timeNeededPerClick = clicksNeededToReachDamage * timePerClick;
             var timeNeededForReloads = waitTimes * reloadTime;
 
             float time = timeNeededPerClick + timeNeededForReloads;
