@@ -223,36 +223,36 @@ namespace Ixsarix.Pegasus.Game.DynamicUpdating
                 // Grouped by DTO type because SendChanges is generic over the map and DTO type;
                 // the matching map is found by its DataObjectType.
                 var groupList = updateSet.GroupBy(x => x.MarshallDtoType);
-                var mapList = new List<IDynamicUpdaterDto>();
+                var dtoList = new List<IDynamicUpdaterDto>();
 
                 foreach (var group in groupList)
                 {
                     Thread.Sleep(100);
-                    mapList.Clear();
+                    dtoList.Clear();
                     foreach (var item in group)
                     {
                         Console.WriteLine($"Processing '{item.TargetDefinitionDto}...");
-                        var conv = Activator.CreateInstance(item.MarshallDtoType) as IDynamicUpdaterDto;
-                        item.TargetDefinitionDto.CopyPropertiesTo(conv);
-                        mapList.Add(conv);
+                        var dto = Activator.CreateInstance(item.MarshallDtoType) as IDynamicUpdaterDto;
+                        item.TargetDefinitionDto.CopyPropertiesTo(dto);
+                        dtoList.Add(dto);
                     }
 
                     // Send changes
                     Console.WriteLine("Updating...");
 
-                    var gl = _marshalMapInstances.FirstOrDefault(x => x.DataObjectType == group.Key);
-                    var genericSendChangesMethod = updater.GetType().GetMethod("SendChanges").MakeGenericMethod(gl.GetType(), gl.DataObjectType);
-                    var startList = Activator.CreateInstance(typeof(List<>).MakeGenericType(gl.DataObjectType)) as IList;
+                    var marshalMap = _marshalMapInstances.FirstOrDefault(x => x.DataObjectType == group.Key);
+                    var genericSendChangesMethod = updater.GetType().GetMethod("SendChanges").MakeGenericMethod(marshalMap.GetType(), marshalMap.DataObjectType);
+                    var sendList = Activator.CreateInstance(typeof(List<>).MakeGenericType(marshalMap.DataObjectType)) as IList;
 
                     // Entries are sent one at a time in a single-element list, with pauses that
                     // pace the traffic to the server.
-                    foreach (var item2 in mapList)
+                    foreach (var dto in dtoList)
                     {
                         Thread.Sleep(75);
-                        startList.Clear();
-                        startList.Add(item2);
+                        sendList.Clear();
+                        sendList.Add(dto);
 
-                        genericSendChangesMethod.Invoke(updater, new object[] { startList, version });
+                        genericSendChangesMethod.Invoke(updater, new object[] { sendList, version });
                     }
 
                     Thread.Sleep(1000);
