@@ -5,6 +5,7 @@ using Ixsarix.Pegasus.Data.DefinitionDatabase;
 using Ixsarix.Pegasus.Data.DefinitionDatabase.Contracts;
 using Ixsarix.Pegasus.Data.DefinitionDatabase.DefinitionDtos;
 using Ixsarix.Pegasus.Data.DefinitionDatabase.Maps;
+using Ixsarix.Pegasus.Data.Enums;
 using Ixsarix.Pegasus.Data.Extensions;
 using Ixsarix.Pegasus.Game.DamageSystem;
 using Ixsarix.Pegasus.Game.WeaponSystem;
@@ -258,7 +259,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay
                         {
                             // we must set the shot type to explosive otherwise the shot template won't
                             // have an effect on anything, hence the user has to set it to the shot table (SHOT.DAT)
-                            ammo.ShotType = 33;
+                            ammo.ShotType = (int)AmmoShotType.Custom;
                             var desiredShot = _shotDefinitions.FirstOrDefault(x => x.Identifier == ammo.ShotId && x.IsActive);
                             // An inactive or missing shot, or one whose identifier is 0, is
                             // replaced by a newly created shot. That shot is added to the shot

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixsarix.Pegasus.Data.DefinitionDatabase.DefinitionDtos;
+using Ixsarix.Pegasus.Data.Enums;
 using Ixsarix.Pegasus.Data.Extensions;
 
 namespace Ixsarix.Pegasus.Game.GamePlay
@@ -121,7 +122,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay
             return 0;
         }
 
-        public ItemMod CreateMod(Weapon weapon, int slotId, string itemModName, string itemModPrefix = "", int techLevel = 1, int traderLootGroupId = 7)
+        public ItemMod CreateMod(Weapon weapon, int slotId, string itemModName, string itemModPrefix = "", int techLevel = 1, int traderLootGroupId = (int)ItemModType.MiscAmmo)
         {
             itemModPrefix = itemModPrefix ?? string.Empty;
             var itemMod = _itemModDefinition.Create();
