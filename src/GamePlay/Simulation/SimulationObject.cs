@@ -98,14 +98,14 @@ namespace Ixsarix.Pegasus.Game.GamePlay.Simulation
 
             float calculatedAbsoluteDamage = 0f;
 
-            var walkdamageObject = _balancingService.DamageService.GetDamageInformation(weapon, ammoShotOrDamageId);
-            var walkDamage = _balancingService.DamageService.GetDamageDefinition(walkdamageObject);
+            var damageInformation = _balancingService.DamageService.GetDamageInformation(weapon, ammoShotOrDamageId);
+            var damageDefinition = _balancingService.DamageService.GetDamageDefinition(damageInformation);
 
             // Each layer is given the same detail object, so reductions have to apply in place;
             // the return value of GetRemainingDamage is ignored.
             foreach (var layer in _reductionLayer)
             {
-              layer.GetRemainingDamage(weapon, walkDamage, detailedWeaponDamage);
+              layer.GetRemainingDamage(weapon, damageDefinition, detailedWeaponDamage);
             }
 
             // Only instant damage is scaled by the hit zone; over-time damage is added unscaled.
@@ -162,7 +162,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay.Simulation
 
             // The sum is rounded and then cast to int, so fractional skill contributions are
             // truncated before the division.
-            var modifier = ((int)Math.Round(subSkillLevel + ((float)skillLevel * 0.2f), 2)) / ((float)weaponLevel * 2.6f);
+            var modifier = ((int)Math.Round(subSkillLevel + (skillLevel * 0.2f), 2)) / (weaponLevel * 2.6f);
             modifier = modifier < 0.25f ? 0.25f : modifier;
             modifier = CalculateSoftcap(modifier);
             // WeaponModifier is fixed at 1, so this factor is always 1.
@@ -179,24 +179,24 @@ namespace Ixsarix.Pegasus.Game.GamePlay.Simulation
         {
             if (modifier < 1f) return modifier;
 
-            float backupModifier = modifier - 1f;
+            float excess = modifier - 1f;
             modifier = 1f;
 
             int step = 1;
 
-            while (backupModifier > 0)
+            while (excess > 0)
             {
                 step++;
 
-                if (backupModifier > 0.2)
+                if (excess > 0.2)
                 {
-                    modifier += 0.2f / (float)step;
-                    backupModifier -= 0.2f;
+                    modifier += 0.2f / step;
+                    excess -= 0.2f;
                 }
                 else
                 {
-                    modifier += ((backupModifier / (float)step));
-                    backupModifier = 0;
+                    modifier += excess / step;
+                    excess = 0;
                 }
             }
 
