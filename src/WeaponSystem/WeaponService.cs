@@ -56,7 +56,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
 
         public WeaponService(List<Item> itemDefinitions, List<Weapon> weaponDefinitions, List<Ammo> ammoDefinitions,
             List<Damage> damageDefinitions, List<Shot> shotDefinitions,
-            List<WeaponFamily> weaponFamilyDefinitions, List<ItemMod> itemModDefinitionses, IItemImageExtractionService itemImageExtractionService = null)
+            List<WeaponFamily> weaponFamilyDefinitions, List<ItemMod> itemModDefinitions, IItemImageExtractionService itemImageExtractionService = null)
         {
             InitializeDefinitionDatabases();
 
@@ -67,7 +67,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             _weapons = weaponDefinitions;
             _weaponFamilies = weaponFamilyDefinitions;
             _iconService = itemImageExtractionService;
-            _itemModDefinitions = itemModDefinitionses;
+            _itemModDefinitions = itemModDefinitions;
 
             // This constructor skips loading from a file system, so _fileSystem stays null.
             // Persist then needs an explicit file system.
@@ -85,7 +85,6 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
             _damageDefinitionDatabase = new DefinitionDatabase<DamageMap, Damage>();
             _shotDefinitionDatabase = new DefinitionDatabase<ShotMap, Shot>();
             _weaponFamilyDefinitionDatabase = new DefinitionDatabase<WeaponFamilyMap, WeaponFamily>();
-            _itemDefinitionDatabase = new DefinitionDatabase<ItemMap, Item>();
             _itemModDefitinionDatabase = new DefinitionDatabase<ItemModMap, ItemMod>();
         }
 
@@ -430,7 +429,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 // DamageId then becomes 0.
                 var newDamage = CloneDamageInfo(weapon, _damages.FirstOrDefault(x => (x.Identifier == shot.DamageId) && x.IsActive), slotId);
 
-                var cloned = ((Shot)(damageInfo)).Clone(_shots);
+                var cloned = shot.Clone(_shots);
                 if (cloned != null)
                 {
                     _shots.Add(cloned);
@@ -446,7 +445,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                 //clone dependecy
                 var newDamage = CloneDamageInfo(weapon, _damages.FirstOrDefault(x => (x.Identifier == ammo.DamageId) && x.IsActive), slotId);
                
-                var cloned = ((Ammo)(damageInfo)).Clone(_ammo);
+                var cloned = ammo.Clone(_ammo);
                 if (cloned != null)
                 {
                     _ammo.Add(cloned);
@@ -492,7 +491,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                         ammoModClone.ItemType = weapon.ItemModId * -1;
                         _itemModDefinitions.Add(ammoModClone);
 
-                        var clonedItem = ammoModItem.Clone(GetItemsWithPendingWeapons()) as Item;
+                        var clonedItem = ammoModItem.Clone(GetItemsWithPendingWeapons());
                         clonedItem.Spec01 = ammoModClone.Identifier;
 
                         if (desiredAmmoModPrefix != null)
@@ -701,11 +700,11 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
 
             if (ammoOrDamageDefinition.GetType() == typeof(Ammo))
             {
-                damageInfo = _damages.Where(entry => entry.Identifier == (ammoOrDamageDefinition as Ammo).DamageId).FirstOrDefault() as Damage;
+                damageInfo = _damages.Where(entry => entry.Identifier == (ammoOrDamageDefinition as Ammo).DamageId).FirstOrDefault();
             }
             else if (ammoOrDamageDefinition.GetType() == typeof(Shot))
             {
-                damageInfo = _damages.Where(entry => entry.Identifier == (ammoOrDamageDefinition as Shot).DamageId).FirstOrDefault() as Damage;
+                damageInfo = _damages.Where(entry => entry.Identifier == (ammoOrDamageDefinition as Shot).DamageId).FirstOrDefault();
             }
             return damageInfo;
         }
@@ -846,7 +845,7 @@ namespace Ixsarix.Pegasus.Game.WeaponSystem
                     else //Special handling
                     {
                         tmpDamageInfo.GetType().GetProperty(string.Format("DamageOverTimeValue{0}", x + 1))
-                                     .SetValue(tmpDamageInfo, (float)dotRuleSet.Percentage);
+                                     .SetValue(tmpDamageInfo, dotRuleSet.Percentage);
 
                         tmpDamageInfo.GetType().GetProperty(string.Format("DamageOverTimeTarget{0}", x + 1))
                                      .SetValue(tmpDamageInfo, (int)dotRuleSet.Target);
