@@ -32,7 +32,7 @@ namespace Ixsarix.Pegasus.Game.Tests
             var readSlot = readFamily.DamageSlotSets.Single();
             var overTime = Assert.IsType<DoTDamageRuleSet>(readSlot.DamageRuleSets[1]);
             Assert.Equal(1500, read.HealthPool);
-            Assert.Equal("1.02:03:04:5000", readFamily.TimeSinceLastEventString);
+            Assert.Equal("1.02:03:04:5000", readFamily.TimeBoxToReachHealthPoolString);
             Assert.Equal(family.TimeBoxToReachHealthPool, readFamily.TimeBoxToReachHealthPool);
             Assert.Equal(40, readFamily.WeaponTemplate.ClipSize);
             Assert.Equal("[2] Burn", readSlot.ToString());
@@ -51,7 +51,7 @@ namespace Ixsarix.Pegasus.Game.Tests
             family.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
             overTime.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
 
-            family.TimeSinceLastEventString = "0.00:00:05:0000";
+            family.TimeBoxToReachHealthPoolString = "0.00:00:05:0000";
             family.IgnoreNullValues = true;
             overTime.Duration = 4;
             overTime.Percentage = 10;

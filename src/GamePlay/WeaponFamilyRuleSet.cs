@@ -77,7 +77,7 @@ namespace Ixsarix.Pegasus.Game.GamePlay
     /// </summary>
     [Browsable(false)]
     [XmlElement(DataType = "duration", ElementName = "TimeBoxToReachHealthPool")]
-    public string TimeSinceLastEventString
+    public string TimeBoxToReachHealthPoolString
     {
       get 
       { 
